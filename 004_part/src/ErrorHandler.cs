@@ -27,8 +27,7 @@ public class ErrorHandler
         strErrorMessage += "Target Site: " + br + ex.TargetSite.ToString() + br + br;
         strErrorMessage += "Stack Trace: " + br + ex.StackTrace + br + br;
 
-        // The system information is assembled but never added to the message that is written or
-        // shown.
+        // The system information goes into the message that is written to the event log.
         string strSystemInfo = "System Information: " + br;
         strSystemInfo += "===============================================" + br;
         strSystemInfo += "OS Version: " + System.Environment.OSVersion.ToString() + br;
@@ -56,6 +55,8 @@ public class ErrorHandler
         strCultInfo = objCultInfo.Name + " " + objCultInfo.LCID + " " + objCultInfo.EnglishName + br;
         strSystemInfo += "Current Language Info: " + strCultInfo;
                 
+        strErrorMessage += strSystemInfo;
+
         if (logException)
             LogError(ex);
 

@@ -48,10 +48,11 @@ public class TraceMonitor
     {
         try
         {
-            // Expects "/product/version/company/fittingSoftware/noahBool" on the command line;
-            // index 0 is the executable part. Fewer segments throw IndexOutOfRangeException, and a
+            // Expects "/product/version/company/fittingSoftware/noahBool" after the program's own
+            // path, which is cut off first since it may hold slashes; index 0 is what is left of
+            // the executable part. Fewer segments throw IndexOutOfRangeException, and a
             // non-boolean sixth segment throws FormatException.
-            string[] arguments = Environment.CommandLine.Split('/');
+            string[] arguments = Environment.CommandLine.Substring(Environment.GetCommandLineArgs()[0].Length).Split('/');
 
             Start(arguments[1], arguments[2], arguments[3], arguments[4], Convert.ToBoolean(arguments[5]));
             // Stop is called straight after Start, so the recorded session covers only this
