@@ -230,7 +230,7 @@ namespace HearingTestServiceStandIn
 
         private static string Fault(string code, string message)
         {
-            return "<soapenv:Fault><faultcode>" + code + "</faultcode><faultstring>" + SecurityElement.Escape(message) + "</faultstring></soapenv:Fault>";
+            return "<soapenv:Fault><faultcode>" + code + "</faultcode><faultstring>" + SecurityElement.Escape(message) + "</faultstring><detail /></soapenv:Fault>";
         }
 
         private static string Envelope(string content)

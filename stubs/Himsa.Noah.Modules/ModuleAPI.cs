@@ -396,9 +396,15 @@ namespace Himsa.Noah.Modules
 
         #region "Setup"
 
+        /// <summary>
+        /// Noah starts with no module connected, no patient selected and no launch action.
+        /// </summary>
         public static void Start()
         {
+            Stop();
             IsRunning = true;
+            CurrentPatient = null;
+            SetLaunch(null, null, false);
         }
 
         public static void Stop()
