@@ -11,6 +11,11 @@ namespace Tests
     /// </summary>
     public unsafe class GenericCommonTests : IDisposable
     {
+        private const short ERR_NO_DEVICE = 1;
+        private const short ERR_CLOSED = 2;
+        private const short AMP_TYPE_NONE = 0;
+        private const short AMP_TYPE_SIMULATED = 1;
+
         private class Fitting : G_Common
         {
             public bool DisposedByClient;
@@ -64,8 +69,8 @@ namespace Tests
             Assert.Equal(0, m_Fitting.SetInterfaceType((G_Enums.interface_type)3));
 
             Module1.Close(m_Fitting.Right);
-            Assert.Equal(Module1.ERR_CLOSED, m_Fitting.SetInterfaceType(4));
-            Assert.Equal(Module1.ERR_CLOSED, m_Fitting.SetInterfaceType((G_Enums.interface_type)4));
+            Assert.Equal(ERR_CLOSED, m_Fitting.SetInterfaceType(4));
+            Assert.Equal(ERR_CLOSED, m_Fitting.SetInterfaceType((G_Enums.interface_type)4));
         }
 
         [Fact]
@@ -75,7 +80,7 @@ namespace Tests
 
             Assert.Equal(0, m_Fitting.initializeSimulationVariables());
 
-            Assert.Equal(Module1.AMP_TYPE_SIMULATED, m_Fitting.GetAmpTypeObject());
+            Assert.Equal(AMP_TYPE_SIMULATED, m_Fitting.GetAmpTypeObject());
             Assert.Equal(1, m_Fitting.GetActiveProgram());
             Assert.Equal(0, m_Fitting.GetRLChannel());
         }
@@ -85,7 +90,7 @@ namespace Tests
         {
             m_Fitting.initializeSimulationVariables();
 
-            Assert.Equal(Module1.AMP_TYPE_NONE, m_Fitting.GetAmpTypeDetected());
+            Assert.Equal(AMP_TYPE_NONE, m_Fitting.GetAmpTypeDetected());
         }
 
         [Fact]
@@ -98,15 +103,15 @@ namespace Tests
         [Fact]
         public void Errors_StayQueuedUntilCleared_OrAreClearedByTheGetWhenSetSo()
         {
-            Assert.Equal(Module1.ERR_NO_DEVICE, m_Fitting.EminitecCalibrateTiming());
-            Assert.Equal(Module1.ERR_NO_DEVICE, m_Fitting.GetLastInterfaceError());
-            Assert.Equal(Module1.ERR_NO_DEVICE, m_Fitting.GetLastInterfaceError());
+            Assert.Equal(ERR_NO_DEVICE, m_Fitting.EminitecCalibrateTiming());
+            Assert.Equal(ERR_NO_DEVICE, m_Fitting.GetLastInterfaceError());
+            Assert.Equal(ERR_NO_DEVICE, m_Fitting.GetLastInterfaceError());
             m_Fitting.ClearErrorQueue();
             Assert.Equal(0, m_Fitting.GetLastInterfaceError());
 
             m_Fitting.SetErrorQueueClearBehavior(true);
             m_Fitting.EminitecCalibrateTiming();
-            Assert.Equal(Module1.ERR_NO_DEVICE, m_Fitting.GetLastInterfaceError());
+            Assert.Equal(ERR_NO_DEVICE, m_Fitting.GetLastInterfaceError());
             Assert.Equal(0, m_Fitting.GetLastInterfaceError());
 
             m_Fitting.SetDebugMessageQueueClearBehavior(true);
@@ -119,7 +124,7 @@ namespace Tests
         [Fact]
         public void CalibrateTiming_NeedsTheSimulatedDevice()
         {
-            Assert.Equal(Module1.ERR_NO_DEVICE, m_Fitting.EminitecCalibrateTiming());
+            Assert.Equal(ERR_NO_DEVICE, m_Fitting.EminitecCalibrateTiming());
             m_Fitting.initializeSimulationVariables();
             Assert.Equal(0, m_Fitting.EminitecCalibrateTiming());
         }
@@ -135,8 +140,8 @@ namespace Tests
         public void Close_ClosesTheDriverOnce_AndDisposeFreesItByTheClientsCall()
         {
             Assert.Equal(0, m_Fitting.Close());
-            Assert.Equal(Module1.ERR_CLOSED, m_Fitting.Close());
-            Assert.Equal(Module1.ERR_CLOSED, m_Fitting.SetRecSaturation(1));
+            Assert.Equal(ERR_CLOSED, m_Fitting.Close());
+            Assert.Equal(ERR_CLOSED, m_Fitting.SetRecSaturation(1));
 
             m_Fitting.Dispose();
             Assert.True(m_Fitting.DisposedByClient);

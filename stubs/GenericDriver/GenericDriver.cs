@@ -32,11 +32,11 @@ namespace GenericCommon
     {
         #region "Constants"
 
-        public const short OK = 0;
-        public const short ERR_NO_DEVICE = 1;
-        public const short ERR_CLOSED = 2;
-        public const int AMP_TYPE_NONE = 0;
-        public const int AMP_TYPE_SIMULATED = 1;
+        private const short OK = 0;
+        private const short ERR_NO_DEVICE = 1;
+        private const short ERR_CLOSED = 2;
+        private const int AMP_TYPE_NONE = 0;
+        private const int AMP_TYPE_SIMULATED = 1;
 
         #endregion "Constants"
 

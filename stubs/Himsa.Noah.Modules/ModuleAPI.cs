@@ -372,13 +372,13 @@ namespace Himsa.Noah.Modules
         private static ICallbackHandler s_Handler;
         private static int s_NextActionId = 1;
 
-        public static bool IsRunning { get; private set; }
-        public static int MajorVersion { get; private set; }
-        public static int MinorVersion { get; private set; }
+        internal static bool IsRunning { get; private set; }
+        internal static int MajorVersion { get; private set; }
+        internal static int MinorVersion { get; private set; }
         public static long MaxBigBlobSize { get; set; }
         public static long MaxSmallBlobSize { get; set; }
         public static int LanguageId { get; set; }
-        public static Patient CurrentPatient { get; private set; }
+        internal static Patient CurrentPatient { get; private set; }
         internal static Action LaunchAction { get; private set; }
         internal static DateTime? LaunchActionGroup { get; private set; }
         internal static bool LaunchPrint { get; private set; }
