@@ -89,11 +89,20 @@ namespace Tests
             ManualResetEvent done = new ManualResetEvent(false);
             m_Service.getSessionInfoCompleted += (s, e) => { args = e; done.Set(); };
             object state = new object();
+            System.Net.Sockets.TcpListener silent = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            silent.Start();
+            m_Service.Url = "http://127.0.0.1:" + ((System.Net.IPEndPoint)silent.LocalEndpoint).Port + "/service/hearingtestservice.cfc";
+            try
+            {
+                m_Service.getSessionInfoAsync("fay", "pw", state);
+                m_Service.CancelAsync(state);
 
-            m_Service.getSessionInfoAsync("fay", "pw", state);
-            m_Service.CancelAsync(state);
-
-            Assert.True(done.WaitOne(TimeSpan.FromSeconds(20)));
+                Assert.True(done.WaitOne(TimeSpan.FromSeconds(20)));
+            }
+            finally
+            {
+                silent.Stop();
+            }
             Assert.True(args.Cancelled);
             Assert.Same(state, args.UserState);
         }
