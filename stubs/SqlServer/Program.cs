@@ -181,7 +181,6 @@ namespace SqlServerStandIn
     {
         #region "Constants"
 
-        private const byte PKT_SQLBATCH = 0x01;
         private const byte PKT_RPC = 0x03;
         private const byte PKT_REPLY = 0x04;
         private const byte PKT_ATTENTION = 0x06;
