@@ -1,5 +1,7 @@
 using System;
 using System.Collections;
+using System.Data;
+using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -81,6 +83,19 @@ namespace Tests
                 program.StandardOutput.ReadToEnd();
                 Assert.True(program.WaitForExit(60000));
             }
+        }
+
+        private static object SqlCall(object sql, string method, params object[] args)
+        {
+            return sql.GetType().GetMethod(method).Invoke(sql, args);
+        }
+
+        private static void FeatureCommand(object sql, string feature)
+        {
+            SqlCall(sql, "SetCommand", "sp_InsTrackFeature", CommandType.StoredProcedure, true);
+            SqlCall(sql, "AddParameter", "@UserID", 0, SqlDbType.Int, ParameterDirection.Input);
+            SqlCall(sql, "AddParameter", "@Capture", "SQL", SqlDbType.VarChar, ParameterDirection.Input);
+            SqlCall(sql, "AddParameter", "@Feature", feature, SqlDbType.VarChar, ParameterDirection.Input);
         }
 
         private static void TrackFeatureBeforeStart()
@@ -269,6 +284,45 @@ namespace Tests
 
             Assert.Contains("Error Message: " + message, Read(LogFile("Err")));
             Assert.Contains("System Information: <br />", EventLogEntry(message));
+        }
+
+        [Fact]
+        public void Program_OnA32BitWindowsWithoutWow6432Node_RecordsTheSession()
+        {
+            string registry = Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH");
+            string native = Path.Combine(Path.GetTempPath(), "registry " + Guid.NewGuid());
+            string key = Path.Combine(native, "LocalMachine", "software", "microsoft", "windows nt", "currentversion");
+            Directory.CreateDirectory(key);
+            File.Copy(Path.Combine(registry, "LocalMachine", "software", "wow6432node", "microsoft", "windows nt", "currentversion", "values.xml"), Path.Combine(key, "values.xml"));
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", native);
+            try
+            {
+                RunProgram("/32-bit Suite/1.0/Co/Fit/false");
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", registry);
+                Directory.Delete(native, true);
+            }
+
+            Assert.Equal("'Windows 10 Pro 6.3.19045'", Field(Row("INSERT TrackUser", "ProductName", "'32-bit Suite'"), "OSVersion"));
+        }
+
+        [Fact]
+        public void SqlHelper_KeepsATextCommandsParameters_AndRunsANonQueryOnAConnectionLeftOpen()
+        {
+            object sql = Activator.CreateInstance(typeof(TraceMonitor).Assembly.GetType("SQL"), true);
+            SqlCall(sql, "SetCommand", "SELECT @Feature", CommandType.Text, true);
+            SqlCall(sql, "AddParameter", "@Feature", "text", SqlDbType.VarChar, ParameterDirection.Input);
+            SqlCommand command = (SqlCommand)sql.GetType().GetField("Cmd", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sql);
+            Assert.Equal("@Feature", command.Parameters.Cast<SqlParameter>().Single().ParameterName);
+
+            FeatureCommand(sql, "reader call");
+            ((SqlDataReader)SqlCall(sql, "Execute", false, CommandBehavior.Default)).Close();
+            FeatureCommand(sql, "non-query after it");
+            SqlCall(sql, "Execute", true, CommandBehavior.Default);
+
+            Row("INSERT TrackFeature", "Feature", "'non-query after it'");
         }
 
         #endregion "Error paths"

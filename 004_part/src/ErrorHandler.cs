@@ -124,16 +124,17 @@ public class ErrorHandler
             sErrFile = strPath + "\\" + sErrFile;
 
             //Instantiate Error Class
-            oWriter = new StreamWriter(sErrFile, true);
-
-            //Write error to text file.
-            oWriter.WriteLine(strLogItem);
-            oWriter.WriteLine("Error Message: " + ex.Message);
-            oWriter.WriteLine("Source: " + ex.Source);
-            oWriter.WriteLine("Stack Trace: " + ex.StackTrace);
-            oWriter.WriteLine(strEndOfMessage);
-            oWriter.Flush();
-            oWriter.Close();
+            using (oWriter = new StreamWriter(sErrFile, true))
+            {
+                //Write error to text file.
+                oWriter.WriteLine(strLogItem);
+                oWriter.WriteLine("Error Message: " + ex.Message);
+                oWriter.WriteLine("Source: " + ex.Source);
+                oWriter.WriteLine("Stack Trace: " + ex.StackTrace);
+                oWriter.WriteLine(strEndOfMessage);
+                oWriter.Flush();
+                oWriter.Close();
+            }
         }
         catch
         {
@@ -165,14 +166,15 @@ public class ErrorHandler
             strFile = strPath + "\\" + strFile;
 
             //Instantiate Writer Class
-            StreamWriter oWriter = new StreamWriter(strFile, true);
-
-            //Write error to text file.
-            oWriter.WriteLine(strLogItem);
-            oWriter.WriteLine(strMessageText);
-            oWriter.WriteLine(strEndOfMessage);
-            oWriter.Flush();
-            oWriter.Close();
+            using (StreamWriter oWriter = new StreamWriter(strFile, true))
+            {
+                //Write error to text file.
+                oWriter.WriteLine(strLogItem);
+                oWriter.WriteLine(strMessageText);
+                oWriter.WriteLine(strEndOfMessage);
+                oWriter.Flush();
+                oWriter.Close();
+            }
         }
         catch
         {
@@ -204,14 +206,15 @@ public class ErrorHandler
             strFile = strPath + "\\" + strFile;
 
             //Instantiate Writer Class
-            StreamWriter oWriter = new StreamWriter(strFile, true);
-
-            //Write error to text file.
-            oWriter.WriteLine(strLogItem);
-            oWriter.WriteLine(strMessageText);
-            oWriter.WriteLine(strEndOfMessage);
-            oWriter.Flush();
-            oWriter.Close();
+            using (StreamWriter oWriter = new StreamWriter(strFile, true))
+            {
+                //Write error to text file.
+                oWriter.WriteLine(strLogItem);
+                oWriter.WriteLine(strMessageText);
+                oWriter.WriteLine(strEndOfMessage);
+                oWriter.Flush();
+                oWriter.Close();
+            }
         }
         catch
         {

@@ -78,15 +78,12 @@ internal class SQL
         spParameters.Value = oValue;
 
         //Add parameters to command collection
-        if (Cmd.CommandType == CommandType.StoredProcedure)
-        {
-            Cmd.Parameters.Add(spParameters);
-        }
+        Cmd.Parameters.Add(spParameters);
     }
 
     /// <summary>
-    /// With bCloseConnection set, a stored procedure runs as a non-query and the connection is
-    /// closed; otherwise a reader is returned, and the caller must close it.
+    /// With bCloseConnection set, a stored procedure runs as a non-query, the connection is closed
+    /// and null is returned; otherwise a reader is returned, and the caller must close it.
     /// </summary>
     public SqlDataReader Execute(bool bCloseConnection = false, CommandBehavior eCommandBehavior = CommandBehavior.Default)
     {
@@ -96,18 +93,18 @@ internal class SQL
         //Execute Non Query for stored procedures, static queries are automatically supported by ExecuteReader
         if (Connection.State == ConnectionState.Closed)
         {
-            // The non-query only runs when the connection was closed on entry, so an already open
-            // connection with bCloseConnection executes nothing.
             Connection.Open();
-
-            //Non Query
-            if (Cmd.CommandType == CommandType.StoredProcedure & bCloseConnection)
-                Cmd.ExecuteNonQuery();
         }
+
+        //Non Query
+        if (Cmd.CommandType == CommandType.StoredProcedure & bCloseConnection)
+            Cmd.ExecuteNonQuery();
 
         //Execute Reader
         if (!bCloseConnection)
             SqlReader = Cmd.ExecuteReader(eCommandBehavior); //Close Connection Behavior
+        else
+            SqlReader = null;
 
         //Return the Reader
         Return = SqlReader;
@@ -116,7 +113,6 @@ internal class SQL
         if (bCloseConnection)
             Close();
 
-        // In close mode this returns the reader left over from an earlier call, not a new one.
         return Return;
     }
 

@@ -80,11 +80,11 @@ public class TraceMonitor
             FittingSoftwareName = fittingSoftwareName;
             NoahModule = noahModule;
 
-            // Reads the 32-bit registry view; on a 32-bit OS this key is absent, rkey is null, and
-            // the call below throws.
+            // Reads the 32-bit registry view; on a 32-bit OS, where that key is absent, the native
+            // key holds the same values.
             string keyName = @"SOFTWARE\Wow6432Node\Microsoft\Windows NT\CurrentVersion";
             RegistryKey rkLocalMachine = Registry.LocalMachine;
-            RegistryKey rkey = rkLocalMachine.OpenSubKey(keyName);
+            RegistryKey rkey = rkLocalMachine.OpenSubKey(keyName) ?? rkLocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion");
             OSProductName = rkey.GetValue("ProductName").ToString(); ;
             // Example: CurrentVersion "6.3" and CurrentBuild "19045" give "6.3.19045".
             OSCurrentVersion = rkey.GetValue("CurrentVersion").ToString() + "." + rkey.GetValue("CurrentBuild").ToString(); ;
