@@ -48,10 +48,10 @@ namespace Tests
         /// <summary>
         /// A current patient with one session and an audiogram, then initialize and exp_connect.
         /// </summary>
-        private void Connect()
+        private void Connect(int sessionDaysAgo = 0)
         {
             m_Patient = NoahStandIn.AddPatient("Ada", "Lovelace", 2);
-            m_Session = NoahStandIn.AddSession(m_Patient, DateTime.Today);
+            m_Session = NoahStandIn.AddSession(m_Patient, DateTime.Today.AddDays(-sessionDaysAgo));
             m_AudiogramId = Audiogram(m_Session, "<Audiogram>35</Audiogram>", DateTime.Now.AddHours(-1));
             NoahStandIn.SwitchPatient(m_Patient);
             Assert.Equal(0, modNoah.initialize(3, 7));
@@ -342,13 +342,34 @@ namespace Tests
             modNoah.terminate();
             modNoah.initialize(3, 7);
             NoahStandIn.Stop();
-            Assert.Equal(0, modNoah.exp_connect());
+            Assert.Equal((int)MsgAndCodes.NOT_CONNECTED, modNoah.exp_connect());
             Assert.Equal("Noah is not running.", LastError());
+            Assert.Equal("", LastError());
 
             NoahStandIn.SetVersion(4, 4);
-            Assert.Equal(0, modNoah.exp_connect());
-            Assert.Equal("", LastError());
+            Assert.Equal((int)MsgAndCodes.NOT_CONNECTED, modNoah.exp_connect());
+            Assert.Equal("Noah refused the connection: NoahNotRunning", LastError());
             Assert.Equal((int)MsgAndCodes.NOT_CONNECTED, modNoah.GetLatestAudiogram(ref audID, ref data));
+        }
+
+        [Fact]
+        public void NoSessionOfToday_TheAudiogramAndTheFittingOfAnEarlierDayAreStillRead()
+        {
+            Connect(7);
+            Action selection = new Action { DataType = new DataType { Code = (short)DataTypeCodes.SELECTION_OF_LEFT_DEVICE, Format = 500 }, ActionGroup = m_Session.CreateDate, ReferencedActions = new[] { m_AudiogramId } };
+            Action fitting = new Action { DataType = new DataType { Code = (short)DataTypeCodes.FITTING_LEFT_DATA, Format = 500 }, ActionGroup = m_Session.CreateDate };
+            fitting.SetPrivateData(Encoding.UTF8.GetBytes("gain=10"));
+            NoahStandIn.AddAction(m_Session, selection, m_Session.CreateDate);
+            NoahStandIn.AddAction(m_Session, fitting, m_Session.CreateDate);
+
+            int audID = 0, patient = 0, refAud = 0, sides = -1;
+            string data = "";
+            Assert.Equal(0, modNoah.GetLatestAudiogram(ref audID, ref data));
+            Assert.Equal(m_AudiogramId, audID);
+            Assert.Equal(0, modNoah.CheckPatientDataFromLaunch(ref patient, ref refAud, ref sides));
+            Assert.Equal(0, modNoah.getFittingLeftPrivateData(ref data));
+            Assert.Equal(new[] { 1, m_AudiogramId, 0 }, new[] { patient, refAud, sides });
+            Assert.Equal("gain=10", data);
         }
 
         [Fact]

@@ -150,6 +150,9 @@ namespace ifsModNoah
                     {
                         this.Connect(this.FittingModuleID);
                     }
+
+                    if (!this.ConnectedToNoah)
+                        iResult = (int)MsgAndCodes.NOT_CONNECTED;
                 }
                 else
                 {
@@ -159,9 +162,8 @@ namespace ifsModNoah
             catch (Exception e)
             {
                 lastError = e.Message;
-                // Connect and ConnectOld catch their own errors into lastError, so a failed
-                // connect can still return 0 here; callers should check lastError or the connected
-                // state.
+                // Connect and ConnectOld catch their own errors into lastError, and a connect that
+                // failed there is returned above as NOT_CONNECTED.
                 iResult = -1;
             }
 
@@ -181,9 +183,12 @@ namespace ifsModNoah
                 // success
                 if (ConnectRes.Success == conRes)
                 {
-                    // Connected is set only on ConnectRes.Success, yet the event hook and property
-                    // read below run whatever the result.
                     this.ConnectedToNoah = true;      // set connected
+                }
+                else
+                {
+                    lastError = "Noah refused the connection: " + conRes;
+                    return;
                 }
 
                 moduleAPI.EventPublisher.Notify += new EventHandler(IFSNoahEventHandler);
@@ -692,9 +697,8 @@ namespace ifsModNoah
 
                 audID = 0;
                 Boolean First = true;
-                // Start value only; the first audiogram found replaces it, and CurrentSession is
-                // assumed non-null here.
-                DateTime DT = mod.moduleAPI.CurrentSession.CreateDate;
+                // Start value only; the first audiogram found replaces it.
+                DateTime DT = mod.moduleAPI.CurrentSession != null ? mod.moduleAPI.CurrentSession.CreateDate : DateTime.MinValue;
 
                 foreach (Session ses in sessions)
                 {
@@ -1349,6 +1353,8 @@ namespace ifsModNoah
                 bool two_selected = (4 == result.Count());
                 if (two_selected) sidesFounded = 3;
 
+                mod.Retrieved_LEFT_Data = null;
+                mod.Retrieved_RIGHT_Data = null;
                 foreach (var item in result)
                 {
                     switch (item.DataType.Code)
@@ -1360,8 +1366,8 @@ namespace ifsModNoah
                             refAud = (null == item.ReferencedActions)?0:item.ReferencedActions[0];
                             break;
                         case (short)DataTypeCodes.FITTING_LEFT_DATA:
-                            // Kept for the getFitting...PrivateData calls; data from an earlier
-                            // read stays when this group has no fitting for that side.
+                            // Kept for the getFitting...PrivateData calls; a side this group has
+                            // no fitting for is left empty.
                             mod.Retrieved_LEFT_Data = item.GetPrivateData();
                             if (false == two_selected) sidesFounded = 0;
                             break;
@@ -1471,7 +1477,7 @@ namespace ifsModNoah
                 sessions.Filter = flt;
 
                 Boolean First = true;
-                DateTime latestDate = mod.moduleAPI.CurrentSession.CreateDate;
+                DateTime latestDate = mod.moduleAPI.CurrentSession != null ? mod.moduleAPI.CurrentSession.CreateDate : DateTime.MinValue;
 
                 foreach (Session ses in sessions)
                 {
@@ -1524,6 +1530,8 @@ namespace ifsModNoah
                 bool two_selected = (4 == result.Count());
                 if (two_selected) sidesFounded = 3;
 
+                mod.Retrieved_LEFT_Data = null;
+                mod.Retrieved_RIGHT_Data = null;
                 foreach (var item in result)
                 {
                     switch (item.DataType.Code)

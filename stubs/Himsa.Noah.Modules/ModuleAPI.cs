@@ -335,11 +335,11 @@ namespace Himsa.Noah.Modules
         }
 
         /// <summary>
-        /// The current patient's latest session, null when there is none.
+        /// The current patient's session of today, null when there is none.
         /// </summary>
         public Session CurrentSession
         {
-            get { return CurrentPatient == null ? null : CurrentPatient.Sessions.m_List.LastOrDefault(); }
+            get { return CurrentPatient == null ? null : CurrentPatient.Sessions.m_List.LastOrDefault(s => s.CreateDate.Date == DateTime.Today); }
         }
 
         public int LanguageId
