@@ -49,9 +49,9 @@ namespace com_peldelinws {
         }
 
         [System.Runtime.CompilerServices.SpecialNameAttribute()]
-        protected void raise_saveTestResultCompleted(object value0, saveTestResultCompletedEventArgs value1) {
+        protected void raise_saveTestResultCompleted(object sender, saveTestResultCompletedEventArgs e) {
             if ((this.saveTestResultCompletedHandlers != null)) {
-                this.saveTestResultCompletedHandlers(value0, value1);
+                this.saveTestResultCompletedHandlers(sender, e);
             }
         }
 
@@ -67,9 +67,9 @@ namespace com_peldelinws {
         }
 
         [System.Runtime.CompilerServices.SpecialNameAttribute()]
-        protected void raise_saveProgramResultCompleted(object value0, saveProgramResultCompletedEventArgs value1) {
+        protected void raise_saveProgramResultCompleted(object sender, saveProgramResultCompletedEventArgs e) {
             if ((this.saveProgramResultCompletedHandlers != null)) {
-                this.saveProgramResultCompletedHandlers(value0, value1);
+                this.saveProgramResultCompletedHandlers(sender, e);
             }
         }
 
@@ -85,9 +85,9 @@ namespace com_peldelinws {
         }
 
         [System.Runtime.CompilerServices.SpecialNameAttribute()]
-        protected void raise_getProgramResultCompleted(object value0, getProgramResultCompletedEventArgs value1) {
+        protected void raise_getProgramResultCompleted(object sender, getProgramResultCompletedEventArgs e) {
             if ((this.getProgramResultCompletedHandlers != null)) {
-                this.getProgramResultCompletedHandlers(value0, value1);
+                this.getProgramResultCompletedHandlers(sender, e);
             }
         }
 
@@ -103,9 +103,9 @@ namespace com_peldelinws {
         }
 
         [System.Runtime.CompilerServices.SpecialNameAttribute()]
-        protected void raise_getTestResultCompleted(object value0, getTestResultCompletedEventArgs value1) {
+        protected void raise_getTestResultCompleted(object sender, getTestResultCompletedEventArgs e) {
             if ((this.getTestResultCompletedHandlers != null)) {
-                this.getTestResultCompletedHandlers(value0, value1);
+                this.getTestResultCompletedHandlers(sender, e);
             }
         }
 
@@ -121,9 +121,9 @@ namespace com_peldelinws {
         }
 
         [System.Runtime.CompilerServices.SpecialNameAttribute()]
-        protected void raise_getSessionInfoCompleted(object value0, getSessionInfoCompletedEventArgs value1) {
+        protected void raise_getSessionInfoCompleted(object sender, getSessionInfoCompletedEventArgs e) {
             if ((this.getSessionInfoCompletedHandlers != null)) {
-                this.getSessionInfoCompletedHandlers(value0, value1);
+                this.getSessionInfoCompletedHandlers(sender, e);
             }
         }
 
@@ -139,9 +139,9 @@ namespace com_peldelinws {
         }
 
         [System.Runtime.CompilerServices.SpecialNameAttribute()]
-        protected void raise_associateMemberToSessionCompleted(object value0, associateMemberToSessionCompletedEventArgs value1) {
+        protected void raise_associateMemberToSessionCompleted(object sender, associateMemberToSessionCompletedEventArgs e) {
             if ((this.associateMemberToSessionCompletedHandlers != null)) {
-                this.associateMemberToSessionCompletedHandlers(value0, value1);
+                this.associateMemberToSessionCompletedHandlers(sender, e);
             }
         }
         
