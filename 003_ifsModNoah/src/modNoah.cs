@@ -971,8 +971,8 @@ namespace ifsModNoah
                     action = new Action();
                     action.DataType = new DataType();
                     action.DataType.Code = (short)DataTypeCodes.SELECTION_OF_LEFT_DEVICE;
-                    action.DataType.Format = (short)500;
-                    action.DataType.FormatExt = (short)0;
+                    action.DataType.Format = 500;
+                    action.DataType.FormatExt = 0;
                     action.Description = mod.ProductNameL;
                     action.SetPublicData(mod.Selection_LEFT_PublicBlob);
                     action.ActionGroup = DT;
@@ -1006,8 +1006,8 @@ namespace ifsModNoah
                     action = new Action();
                     action.DataType = new DataType();
                     action.DataType.Code = (short)DataTypeCodes.FITTING_LEFT_DATA;
-                    action.DataType.Format = (short)500;
-                    action.DataType.FormatExt = (short)0;
+                    action.DataType.Format = 500;
+                    action.DataType.FormatExt = 0;
                     action.Description = mod.ModelNameL;
                     action.SetPrivateData(mod.Fitting_LEFT_PrivateDATA);
                     action.ActionGroup = DT;
@@ -1072,8 +1072,8 @@ namespace ifsModNoah
                     action = new Action();
                     action.DataType = new DataType();
                     action.DataType.Code = (short)DataTypeCodes.SELECTION_OF_RIGHT_DEVICE;
-                    action.DataType.Format = (short)500;
-                    action.DataType.FormatExt = (short)0;
+                    action.DataType.Format = 500;
+                    action.DataType.FormatExt = 0;
                     action.Description = mod.ProductNameR;
                     action.SetPublicData(mod.Selection_RIGHT_PublicBlob);
                     action.ActionGroup = DT;
@@ -1104,8 +1104,8 @@ namespace ifsModNoah
                     action = new Action();
                     action.DataType = new DataType();
                     action.DataType.Code = (short)DataTypeCodes.FITTING_RIGHT_DATA;
-                    action.DataType.Format = (short)500;
-                    action.DataType.FormatExt = (short)0;
+                    action.DataType.Format = 500;
+                    action.DataType.FormatExt = 0;
                     action.Description = mod.ModelNameR;
                     action.SetPrivateData(mod.Fitting_RIGHT_PrivateDATA);
                     action.ActionGroup = DT;
@@ -1173,8 +1173,8 @@ namespace ifsModNoah
                     action = new Action();
                     action.DataType = new DataType();
                     action.DataType.Code = (short)DataTypeCodes.SELECTION_OF_LEFT_DEVICE;
-                    action.DataType.Format = (short)500;
-                    action.DataType.FormatExt = (short)0;
+                    action.DataType.Format = 500;
+                    action.DataType.FormatExt = 0;
                     action.Description = mod.ProductNameL;
                     action.SetPublicData(mod.Selection_LEFT_PublicBlob);
                     action.ActionGroup = DT;
@@ -1205,8 +1205,8 @@ namespace ifsModNoah
                     action = new Action();
                     action.DataType = new DataType();
                     action.DataType.Code = (short)DataTypeCodes.SELECTION_OF_RIGHT_DEVICE;
-                    action.DataType.Format = (short)500;
-                    action.DataType.FormatExt = (short)0;
+                    action.DataType.Format = 500;
+                    action.DataType.FormatExt = 0;
                     action.Description = mod.ProductNameR;
                     action.SetPublicData(mod.Selection_RIGHT_PublicBlob);
                     action.ActionGroup = DT;
@@ -1243,8 +1243,8 @@ namespace ifsModNoah
                     action = new Action();
                     action.DataType = new DataType();
                     action.DataType.Code = (short)DataTypeCodes.FITTING_LEFT_DATA;
-                    action.DataType.Format = (short)500;
-                    action.DataType.FormatExt = (short)0;
+                    action.DataType.Format = 500;
+                    action.DataType.FormatExt = 0;
                     action.Description = mod.ModelNameL;
                     action.SetPrivateData(mod.Fitting_LEFT_PrivateDATA);
                     action.ActionGroup = DT;
@@ -1271,8 +1271,8 @@ namespace ifsModNoah
                     action = new Action();
                     action.DataType = new DataType();
                     action.DataType.Code = (short)DataTypeCodes.FITTING_RIGHT_DATA;
-                    action.DataType.Format = (short)500;
-                    action.DataType.FormatExt = (short)0;
+                    action.DataType.Format = 500;
+                    action.DataType.FormatExt = 0;
                     action.Description = mod.ModelNameR;
                     action.SetPrivateData(mod.Fitting_RIGHT_PrivateDATA);
                     action.ActionGroup = DT;
@@ -1345,17 +1345,15 @@ namespace ifsModNoah
                 where (action.ActionGroup == date)
                 select action;
 
-                var result = actions;
-
                 // Four actions in the group are taken as both ears; any other count leaves
                 // sidesFounded to the side found last, and it is left untouched when no fitting is
                 // found.
-                bool two_selected = (4 == result.Count());
+                bool two_selected = (4 == actions.Count());
                 if (two_selected) sidesFounded = 3;
 
                 mod.Retrieved_LEFT_Data = null;
                 mod.Retrieved_RIGHT_Data = null;
-                foreach (var item in result)
+                foreach (var item in actions)
                 {
                     switch (item.DataType.Code)
                     {
@@ -1461,12 +1459,12 @@ namespace ifsModNoah
 
                 DataType dtl = new DataType();
                 dtl.Code = (short)DataTypeCodes.SELECTION_OF_LEFT_DEVICE;
-                dtl.Format = (short)500;
-                dtl.FormatExt = (short)0;
+                dtl.Format = 500;
+                dtl.FormatExt = 0;
                 DataType dtr = new DataType();
                 dtr.Code = (short)DataTypeCodes.SELECTION_OF_RIGHT_DEVICE;
-                dtr.Format = (short)500;
-                dtr.FormatExt = (short)0;
+                dtr.Format = 500;
+                dtr.FormatExt = 0;
                 DataTypes dts = new DataTypes();
                 SessionFilter flt = new SessionFilter();    
                 flt.DataTypes = dts;
@@ -1523,16 +1521,14 @@ namespace ifsModNoah
                 where (action.ActionGroup == latestDate)
                 select action;
 
-                var result = actions;
-
                 // Same four-action rule as the launch path: four actions sharing the latest group
                 // means both ears.
-                bool two_selected = (4 == result.Count());
+                bool two_selected = (4 == actions.Count());
                 if (two_selected) sidesFounded = 3;
 
                 mod.Retrieved_LEFT_Data = null;
                 mod.Retrieved_RIGHT_Data = null;
-                foreach (var item in result)
+                foreach (var item in actions)
                 {
                     switch (item.DataType.Code)
                     {
