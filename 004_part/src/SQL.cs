@@ -47,8 +47,7 @@ internal class SQL
 
     public void SetConnection(string sConnection)
     {
-        SqlConnection objConnection = new SqlConnection(sConnection);
-        Connection = objConnection;
+        Connection = new SqlConnection(sConnection);
     }
 
     /// <summary>

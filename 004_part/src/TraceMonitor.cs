@@ -85,9 +85,9 @@ public class TraceMonitor
             string keyName = @"SOFTWARE\Wow6432Node\Microsoft\Windows NT\CurrentVersion";
             RegistryKey rkLocalMachine = Registry.LocalMachine;
             RegistryKey rkey = rkLocalMachine.OpenSubKey(keyName) ?? rkLocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion");
-            OSProductName = rkey.GetValue("ProductName").ToString(); ;
+            OSProductName = rkey.GetValue("ProductName").ToString();
             // Example: CurrentVersion "6.3" and CurrentBuild "19045" give "6.3.19045".
-            OSCurrentVersion = rkey.GetValue("CurrentVersion").ToString() + "." + rkey.GetValue("CurrentBuild").ToString(); ;
+            OSCurrentVersion = rkey.GetValue("CurrentVersion").ToString() + "." + rkey.GetValue("CurrentBuild").ToString();
             OSVersion = OSProductName + " " + OSCurrentVersion;
 
             PrimaryMonitorSize = SystemInformation.PrimaryMonitorSize.Width + " X " + SystemInformation.PrimaryMonitorSize.Height;
